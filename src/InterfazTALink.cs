@@ -439,8 +439,11 @@ namespace TA_Link
                     Directory.CreateDirectory(path);
 
                 // Reading the ACL throws UnauthorizedAccessException when access is denied, which
-                // leads to the null return below.
-                var x = Directory.GetAccessControl(path); // solo para asegurarnos de que tenemos acceso total a todas las carpetas.
+                // leads to the null return below. Other platforms have no ACL to read.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    var x = Directory.GetAccessControl(path); // solo para asegurarnos de que tenemos acceso total a todas las carpetas.
+                }
 
                 string except_path = Path.Combine(path, @"TALink_Files");
                 if (!Directory.Exists(except_path))
