@@ -499,9 +499,10 @@ namespace TA_Link
 
                 XmlDocument xmlDocument = new XmlDocument();
                 // External entity and DTD resolution is disabled both when loading the document
-                // and when deserializing it.
+                // and when deserializing it. The file is read as a path, not as a URL, since a URL
+                // turns the backslash of the retry folder's name into a slash outside Windows.
                 xmlDocument.XmlResolver = null;
-                xmlDocument.Load(fileName);
+                xmlDocument.LoadXml(File.ReadAllText(fileName));
                 string xmlString = xmlDocument.OuterXml;
 
                 using (StringReader read = new StringReader(xmlString))
