@@ -6,4 +6,4 @@ set -e
 cd "$(dirname "$0")"
 service postgresql start
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
-su postgres -c "psql -q" < MileLio.Commons/ConfigDB.sql
+su postgres -c "PGOPTIONS=--client-min-messages=warning psql -q" < MileLio.Commons/ConfigDB.sql
