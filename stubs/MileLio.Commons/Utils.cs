@@ -37,7 +37,7 @@ namespace MileLio.Commons.Utils
     {
         public static decimal SumIfAny<T>(this IEnumerable<T> source, Func<T, decimal> selector)
         {
-            return source.Any() ? source.Sum(selector) : 0;
+            return source.Sum(selector);
         }
     }
 
