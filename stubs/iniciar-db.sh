@@ -4,6 +4,12 @@
 # creates the host's configuration table.
 set -e
 cd "$(dirname "$0")"
-service postgresql start
+if ! pg_isready -q
+then
+    # A server that was running when the machine's image was taken leaves its socket lock behind,
+    # and the new server refuses to start while the PID in it belongs to any other process.
+    rm -f /var/run/postgresql/.s.PGSQL.*.lock
+    service postgresql start
+fi
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
 su postgres -c "PGOPTIONS=--client-min-messages=warning psql -q" < MileLio.Commons/ConfigDB.sql
