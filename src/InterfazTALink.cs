@@ -348,11 +348,11 @@ namespace TA_Link
             if (StringUtils.IsNullOrWhiteSpace(rutaConfiguracionFile))
                 throw new BusinessException("No se definió el parámetro de configuración. En los parámetros del sistema ingrese en \"Parámetros de ejecución luego de cada factura\"  la ruta del archivo de configuración. Ej: \"RutaConfiguracion=C:\\MileLio_Files\\ConfigTA-LINK.txt\"");
 
-            // Se Inicializa los parametros del Componente
-            InicializarComponente(listaMapeos, rutaConfiguracionFile);
-
             try
             {
+                // Se Inicializa los parametros del Componente
+                InicializarComponente(listaMapeos, rutaConfiguracionFile);
+
                 // Rubro comes from the configuration at send time, not from the saved invoice. A
                 // retry therefore uses whatever RUBRO the file holds at cash close.
                 facturaTALink.Rubro = configuracion.Rubro;
