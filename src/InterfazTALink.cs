@@ -495,8 +495,6 @@ namespace TA_Link
 
             try
             {
-                string attributeXml = string.Empty;
-
                 XmlDocument xmlDocument = new XmlDocument();
                 // External entity and DTD resolution is disabled both when loading the document
                 // and when deserializing it. The file is read as a path, not as a URL, since a URL
