@@ -442,7 +442,7 @@ namespace TA_Link
                 // leads to the null return below. Other platforms have no ACL to read.
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
-                    var x = Directory.GetAccessControl(path); // solo para asegurarnos de que tenemos acceso total a todas las carpetas.
+                    Directory.GetAccessControl(path); // solo para asegurarnos de que tenemos acceso total a todas las carpetas.
                 }
 
                 string except_path = Path.Combine(path, @"TALink_Files");
